@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace GymManagement.App.Views;
+
+public partial class MemberWorkspaceRenewView : UserControl
+{
+    public MemberWorkspaceRenewView()
+    {
+        // Loads the layout from the XAML, which is a single empty grid.
+        InitializeComponent();
+    }
+}
