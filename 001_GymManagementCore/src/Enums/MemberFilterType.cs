@@ -6,8 +6,8 @@ namespace GymManagement.Core.Enums;
 public enum MemberFilterType
 {
     All,
-    Active,
-    Expired,
+    ActiveOnly,
+    ExpiredOnly,
     ExpiringSoon,
     NewThisMonth
 }

@@ -37,7 +37,7 @@ namespace GymManagement.App.Services
             Timeout = TimeSpan.FromSeconds(20)
         };
 
-        private const string Endpoint = "https://api.interakt.ai/v1/public/message/";
+        private static string Endpoint => Environment.GetEnvironmentVariable("GYM_INTERAKT_ENDPOINT") ?? "https://api.interakt.ai/v1/public/message/";
         private static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions
         {
             PropertyNameCaseInsensitive = true

@@ -761,7 +761,7 @@ namespace GymManagement.App.ViewModels
 
         private void SetOrChangePin()
         {
-            var dialog = new Views.SecurityPinSetupDialogView(requireOwnerPhoneValidation: false, expectedOwnerPhone: string.Empty);
+            var dialog = new Views.SecurityPinSetupDialogView(requireOwnerPhone: false, expectedOwnerPhone: string.Empty);
             var owner = GetOwnerWindow();
             if (owner != null)
             {
@@ -789,7 +789,7 @@ namespace GymManagement.App.ViewModels
                 return;
             }
 
-            var dialog = new Views.SecurityPinSetupDialogView(requireOwnerPhoneValidation: true, expectedOwnerPhone: ownerPhone);
+            var dialog = new Views.SecurityPinSetupDialogView(requireOwnerPhone: true, expectedOwnerPhone: ownerPhone);
             var owner = GetOwnerWindow();
             if (owner != null)
             {
