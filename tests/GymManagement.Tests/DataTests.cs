@@ -34,7 +34,7 @@ public class DataTests
     }
 
     private static HashSet<string> Columns(GymDbContext context, string table)
-        => context.Database.SqlQueryRaw<string>($"SELECT name AS Value FROM pragma_table_info('{table}')").ToHashSet();
+        => context.Database.SqlQueryRaw<string>("SELECT name AS Value FROM pragma_table_info({0})", table).ToHashSet();
 
     [Fact]
     public void Initialize_CreatesSchemaAndSeedsOnce()
