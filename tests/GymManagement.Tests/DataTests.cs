@@ -62,7 +62,10 @@ public class DataTests
     {
         DeleteDatabase();
         using (var context = new GymDbContext())
+        {
             context.GetService<IMigrator>().Migrate("20260130160231_InitialCreate");
+            context.Database.ExecuteSqlRaw("INSERT INTO Members (Name, Phone, Plan) VALUES ('Ravi', '9876500001', 3)");
+        }
 
         using (var context = new GymDbContext())
         {
@@ -78,6 +81,9 @@ public class DataTests
             Assert.Contains("ExpiryDate", columns);
             Assert.Contains("IsActive", Columns(context, "Plans"));
         }
+
+        var member = Assert.Single(new MemberService().GetAll());
+        Assert.Equal(("Ravi", 3, "Plan 3", true), (member.Name, member.PlanId, member.Plan!.Name, member.Plan.IsActive));
     }
 
     [Fact]
