@@ -57,7 +57,11 @@ public class AppLogicTests
         Assert.False(pin.IsUnlocked);
         Assert.Equal("PIN Lock: Locked", pin.BuildUnlockIndicatorText());
 
+        // The PIN dialog closes itself on success; an event here would reach the closed window.
+        var raised = false;
+        pin.StateChanged += () => raised = true;
         Assert.True(pin.TryUnlock("4821").Success);
+        Assert.False(raised);
         _now = _now.AddMinutes(9);
         Assert.True(pin.IsUnlocked);
         _now = _now.AddMinutes(1);
@@ -102,6 +106,25 @@ public class AppLogicTests
         pin.LockNow();
         Assert.True(pin.TryUnlock("1357").Success);
         Assert.True(pin.IsUnlocked);
+    }
+
+    [Fact]
+    public void Pin_WhileLocked_SettingsRefuse_ResetWithOwnerPhoneStillSetsPin()
+    {
+        var pin = NewPinService();
+        pin.SetOrChangePin("4821");
+        pin.UpdateConfiguration(true, 5);
+        pin.LockNow();
+
+        Assert.Contains("Reset PIN", pin.SetOrChangePin("1111").Message);
+        Assert.False(pin.UpdateConfiguration(false, 5).Success);
+        Assert.True(pin.IsProtectionEnabled);
+        Assert.False(pin.IsUnlocked);
+
+        Assert.True(pin.ResetPinWithOwnerPhone("9876543210", "9876543210", "1357").Success);
+        pin.LockNow();
+        Assert.True(pin.TryUnlock("1357").Success);
+        Assert.True(pin.UpdateConfiguration(false, 5).Success);
     }
 
     [Fact]

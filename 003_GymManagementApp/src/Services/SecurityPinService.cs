@@ -39,7 +39,8 @@ namespace GymManagement.App.Services
 
         /// <summary>
         /// Raised when the lock state changes, and every second while a block counts down; it may
-        /// come from a timer thread.
+        /// come from a timer thread. A successful unlock raises none: the PIN dialog, its only
+        /// subscriber, closes itself then.
         /// </summary>
         public event Action? StateChanged;
 
@@ -94,7 +95,6 @@ namespace GymManagement.App.Services
                 _store.Save(_settings);
                 _blockedUntilUtc = null;
                 _unlockedUntilUtc = _utcNow().AddMinutes(TimeoutMinutes);
-                RaiseStateChanged();
                 return SecurityPinResult.Ok("Unlocked.");
             }
 
@@ -128,8 +128,19 @@ namespace GymManagement.App.Services
 
         /// <summary>
         /// Stores a new 4-digit PIN and clears the miss count; whoever set it counts as unlocked.
+        /// While the lock is on and locked it refuses: only a reset with the owner's phone passes.
         /// </summary>
         public SecurityPinResult SetOrChangePin(string pin)
+        {
+            return IsLockedOut ? LockedResult : StorePin(pin);
+        }
+
+        private bool IsLockedOut => IsProtectionEnabled && !IsUnlocked;
+
+        private static SecurityPinResult LockedResult => SecurityPinResult.Fail(
+            "PIN lock is locked. Unlock with the current PIN (any protected action asks for it) or use Reset PIN.");
+
+        private SecurityPinResult StorePin(string pin)
         {
             if (string.IsNullOrEmpty(pin) || pin.Length != 4 || !pin.All(char.IsDigit))
                 return SecurityPinResult.Fail("PIN must be exactly 4 digits.");
@@ -147,6 +158,9 @@ namespace GymManagement.App.Services
 
         public SecurityPinResult UpdateConfiguration(bool enabled, int timeoutMinutes)
         {
+            if (IsLockedOut)
+                return LockedResult;
+
             if (enabled && !HasPin)
                 return SecurityPinResult.Fail("Set a PIN before enabling PIN lock.");
 
@@ -167,7 +181,7 @@ namespace GymManagement.App.Services
             if (string.IsNullOrEmpty(expected) || !string.Equals(NormalizePhone(enteredOwnerPhone), expected, StringComparison.Ordinal))
                 return SecurityPinResult.Fail("Owner phone verification failed.");
 
-            var result = SetOrChangePin(newPin);
+            var result = StorePin(newPin);
             return result.Success ? SecurityPinResult.Ok("Security PIN reset.") : result;
         }
 
