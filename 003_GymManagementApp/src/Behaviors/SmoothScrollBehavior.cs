@@ -183,6 +183,10 @@ public static class SmoothScrollBehavior
 
         scrollViewer.PreviewMouseWheel -= OnScrollViewerPreviewMouseWheel;
         scrollViewer.Unloaded -= OnScrollViewerUnloaded;
+        // The current offsets become the base values, so clearing the animations leaves the viewer
+        // where it is instead of reverting it to the offsets seeded at attach time.
+        state.AnimatedVerticalOffset = state.AnimatedVerticalOffset;
+        state.AnimatedHorizontalOffset = state.AnimatedHorizontalOffset;
         // Clearing the animations stops them writing offsets into a viewer that is being detached.
         state.BeginAnimation(ScrollState.AnimatedVerticalOffsetProperty, null);
         state.BeginAnimation(ScrollState.AnimatedHorizontalOffsetProperty, null);
@@ -191,8 +195,22 @@ public static class SmoothScrollBehavior
 
     private static void OnScrollViewerUnloaded(object sender, RoutedEventArgs e)
     {
-        if (sender is ScrollViewer scrollViewer)
-            DetachScrollViewer(scrollViewer);
+        if (sender is not ScrollViewer scrollViewer)
+            return;
+
+        DetachScrollViewer(scrollViewer);
+        // IsEnabled stays true, so the viewer attaches again when it is loaded again.
+        scrollViewer.Loaded += OnScrollViewerLoaded;
+    }
+
+    private static void OnScrollViewerLoaded(object sender, RoutedEventArgs e)
+    {
+        if (sender is not ScrollViewer scrollViewer)
+            return;
+
+        scrollViewer.Loaded -= OnScrollViewerLoaded;
+        if (GetIsEnabled(scrollViewer))
+            AttachScrollViewer(scrollViewer);
     }
 
     private static void OnScrollViewerPreviewMouseWheel(object sender, MouseWheelEventArgs e)

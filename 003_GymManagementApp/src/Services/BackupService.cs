@@ -232,7 +232,8 @@ namespace GymManagement.App.Services
                     File.Delete(tempPath);
 
                 var sourceBuilder = new SqliteConnectionStringBuilder { DataSource = sourcePath, Mode = SqliteOpenMode.ReadOnly };
-                var destinationBuilder = new SqliteConnectionStringBuilder { DataSource = tempPath, Mode = SqliteOpenMode.ReadWriteCreate };
+                // No pooling, so closing the connection releases the temp file before it is moved.
+                var destinationBuilder = new SqliteConnectionStringBuilder { DataSource = tempPath, Mode = SqliteOpenMode.ReadWriteCreate, Pooling = false };
 
                 using (var source = new SqliteConnection(sourceBuilder.ToString()))
                 using (var destination = new SqliteConnection(destinationBuilder.ToString()))

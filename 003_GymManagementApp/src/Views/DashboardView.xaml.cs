@@ -35,7 +35,7 @@ public partial class DashboardView : UserControl
     {
         if (DataContext is DashboardViewModel vm)
         {
-            vm.UpdateRevenueSparklineVisibility(ActualWidth);
+            vm.UpdateRevenueSparklineVisibility(RevenueGrowthGrid.ActualWidth);
         }
     }
 }

@@ -144,8 +144,8 @@ namespace GymManagement.App.Views
             var duration = new Duration(TimeSpan.FromMilliseconds(240));
             var ease = new CubicEase { EasingMode = EasingMode.EaseOut };
 
-            // Width is read after the old storyboard is stopped, so the animation starts from the
-            // last local width: 0 after a close, 500 after an open.
+            // Width is read after the old storyboard is stopped, which keeps its current width as
+            // the local one, so the animation starts from where the panel is.
             var widthAnimation = new DoubleAnimation
             {
                 From = WorkspacePanel.Width,
@@ -272,8 +272,17 @@ namespace GymManagement.App.Views
             if (_workspaceStoryboard == null)
                 return;
 
+            // The current animated values become local ones, so a new animation starts where this
+            // one stopped instead of from stale local values.
+            var transform = GetWorkspaceTransform();
+            var width = WorkspacePanel.Width;
+            var opacity = WorkspacePanel.Opacity;
+            var offset = transform.X;
             _workspaceStoryboard.Stop();
             _workspaceStoryboard = null;
+            WorkspacePanel.Width = width;
+            WorkspacePanel.Opacity = opacity;
+            transform.X = offset;
         }
 
         private void MembersGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -365,6 +374,14 @@ namespace GymManagement.App.Views
             _suppressAddActionSelection = true;
             combo.SelectedIndex = -1;
             _suppressAddActionSelection = false;
+        }
+
+        private void AddMemberActionComboBox_DropDownClosed(object sender, EventArgs e)
+        {
+            // Closing the list without a choice puts index 0 back, so the box reads "Add Member";
+            // the closed box ignores this change.
+            if (sender is ComboBox combo && combo.SelectedIndex < 0)
+                combo.SelectedIndex = 0;
         }
 
         private void AddMemberActionComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -21,12 +21,12 @@ public partial class SecurityPinDialogView : Window
         // This is removed again on Closed, because the shared service would otherwise keep calling
         // into a closed window.
         _pinService.StateChanged += PinService_StateChanged;
-
-        RefreshUi();
     }
 
     private void SecurityPinDialogView_Loaded(object sender, RoutedEventArgs e)
     {
+        // Run once shown, since DialogResult can only be set on a window shown as a dialog.
+        RefreshUi();
         PinBox.Focus();
     }
 
@@ -68,6 +68,7 @@ public partial class SecurityPinDialogView : Window
         // Zero attempts left is shown separately from the timed block: the user is sent to a
         // Settings reset instead of a countdown.
         var maxedOut = attempts == 0;
+        var inputWasDisabled = !PinBox.IsEnabled;
         UnlockButton.IsEnabled = blockSeconds == 0 && !maxedOut;
         PinBox.IsEnabled = blockSeconds == 0 && !maxedOut;
 
@@ -79,8 +80,9 @@ public partial class SecurityPinDialogView : Window
         {
             StatusText.Text = $"Too many failed attempts. Try again in {blockSeconds}s.";
         }
-        else
+        else if (inputWasDisabled)
         {
+            // Only a block's countdown text is cleared; a wrong PIN's message stays shown.
             StatusText.Text = string.Empty;
         }
 
