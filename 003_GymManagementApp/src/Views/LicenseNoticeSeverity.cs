@@ -1,5 +1,3 @@
-using System.Windows;
-
 namespace GymManagement.App.Views;
 
 /// <summary>
