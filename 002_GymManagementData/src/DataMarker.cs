@@ -1,7 +1,7 @@
 namespace GymManagement.Data;
 
 /// <summary>
-/// Empty type with no members; nothing in the shown code references it.
+/// Empty type with no members; nothing in the project references it.
 /// </summary>
 public class DataMarker
 {

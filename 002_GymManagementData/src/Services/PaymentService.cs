@@ -1,5 +1,4 @@
 using GymManagement.Data.Context;
-using GymManagement.Data.Entities;
 using GymManagement.Core.Models;
 
 namespace GymManagement.Data.Services;
@@ -15,7 +14,7 @@ public class PaymentService
     /// No check that MemberId exists or that the amount is positive; whatever the database accepts
     /// is stored.
     /// </summary>
-    public void Add(GymManagement.Core.Models.Payment payment)
+    public void Add(Payment payment)
     {
         var entity = new Entities.Payment
         {
@@ -34,10 +33,10 @@ public class PaymentService
     /// <summary>
     /// Returns every payment unfiltered and unsorted, as detached copies.
     /// </summary>
-    public IEnumerable<GymManagement.Core.Models.Payment> GetAll()
+    public IEnumerable<Payment> GetAll()
     {
         return _context.Payments
-            .Select(p => new GymManagement.Core.Models.Payment
+            .Select(p => new Payment
             {
                 Id = p.Id,
                 MemberId = p.MemberId,
