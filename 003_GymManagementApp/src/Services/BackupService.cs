@@ -131,8 +131,8 @@ namespace GymManagement.App.Services
                 .Select(path =>
                 {
                     var fileInfo = new FileInfo(path);
-                    var nameDate = fileInfo.Name;
-                    var parsed = TryParseBackupDate(nameDate);
+                    var fileName = fileInfo.Name;
+                    var parsed = TryParseBackupDate(fileName);
                     var backupDate = parsed ?? fileInfo.LastWriteTime.Date;
                     return new BackupFileInfo
                     {
@@ -141,7 +141,7 @@ namespace GymManagement.App.Services
                         LastModified = fileInfo.LastWriteTime,
                         SizeBytes = fileInfo.Length,
                         Path = path,
-                        IsImported = nameDate.StartsWith("imported-", StringComparison.OrdinalIgnoreCase)
+                        IsImported = fileName.StartsWith("imported-", StringComparison.OrdinalIgnoreCase)
                     };
                 })
                 .OrderByDescending(x => x.BackupDate)

@@ -6,7 +6,7 @@ using GymManagement.App.Models;
 namespace GymManagement.App.Services
 {
     /// <summary>
-    /// Persists the screen-lock PIN settings as JSON under the app base folder; loads always return
+    /// Persists the PIN lock settings as JSON under the app base folder; loads always return
     /// a usable object, falling back to defaults.
     /// </summary>
     public sealed class SecurityPinSettingsStore

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.Windows;
 using System.Reflection;
@@ -24,17 +23,17 @@ namespace GymManagement.App.Services
                 var activeMachineId = MachineIdGenerator.Generate();
 
                 var currentVersion = GetAppVersion();
-                var notifications = await _api.GetNotificationsAsync(license.LicenseId, activeMachineId, currentVersion);
-                if (!notifications.Success || notifications.Notifications.Count == 0)
+                var apiResult = await _api.GetNotificationsAsync(license.LicenseId, activeMachineId, currentVersion);
+                if (!apiResult.Success || apiResult.Notifications.Count == 0)
                     return;
 
                 // Highest priority first; equal priorities show the most recently updated notice
                 // first.
-                var highestPriority = notifications.Notifications
+                var orderedNotices = apiResult.Notifications
                     .OrderByDescending(x => x.Priority)
                     .ThenByDescending(x => x.UpdatedUtc);
 
-                foreach (var notice in highestPriority)
+                foreach (var notice in orderedNotices)
                 {
                     var noticeType = NormalizeNoticeType(notice.NoticeType);
                     // Update notices are never recorded as acknowledged, so they reappear on every
