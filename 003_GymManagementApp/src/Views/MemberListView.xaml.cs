@@ -417,16 +417,4 @@ namespace GymManagement.App.Views
             e.Handled = true;
         }
     }
-
-    public partial class MemberProfileView : Window
-    {
-        public MemberProfileView(MemberProfileViewModel vm)
-        {
-            InitializeComponent();
-            DataContext = vm;
-
-            // This lets the view model close its own window without holding a reference to it.
-            vm.CloseAction = Close;
-        }
-    }
 }

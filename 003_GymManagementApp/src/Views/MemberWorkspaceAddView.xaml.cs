@@ -18,7 +18,7 @@ public partial class MemberWorkspaceAddView : UserControl
         InitializeComponent();
     }
 
-    private void PhoneTextBox_PreviewTextInput(object sender, System.Windows.Input.TextCompositionEventArgs e)
+    private void PhoneTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
     {
         if (sender is not TextBox textBox)
         {

@@ -6,7 +6,7 @@ public partial class MemberWorkspaceRenewView : UserControl
 {
     public MemberWorkspaceRenewView()
     {
-        // Loads the layout from the XAML, which is a single empty grid.
+        // Loads the layout from the XAML.
         InitializeComponent();
     }
 }

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using GymManagement.App.ViewModels;
 
 namespace GymManagement.App.Views;
 

@@ -2,7 +2,6 @@ using GymManagement.App.Services;
 using GymManagement.App.ViewModels;
 using System;
 using System.Windows;
-using System.Windows.Controls;
 
 namespace GymManagement.App.Views;
 
@@ -63,11 +62,11 @@ public partial class SecurityPinDialogView : Window
             return;
         }
 
-        var attempts = _pinService.RemainingAttempts;
+        var remainingAttempts = _pinService.RemainingAttempts;
         var blockSeconds = _pinService.RemainingBlockSeconds;
         // Zero attempts left is shown separately from the timed block: the user is sent to a
         // Settings reset instead of a countdown.
-        var maxedOut = attempts == 0;
+        var maxedOut = remainingAttempts == 0;
         var inputWasDisabled = !PinBox.IsEnabled;
         UnlockButton.IsEnabled = blockSeconds == 0 && !maxedOut;
         PinBox.IsEnabled = blockSeconds == 0 && !maxedOut;
@@ -86,8 +85,7 @@ public partial class SecurityPinDialogView : Window
             StatusText.Text = string.Empty;
         }
 
-        // The "/ 5" total is fixed text here and is not read from the service.
-        AttemptsText.Text = $"Remaining attempts: {attempts} / 5";
+        AttemptsText.Text = $"Remaining attempts: {remainingAttempts} / {SecurityPinService.MaxAttempts}";
     }
 
     private void UnlockButton_Click(object sender, RoutedEventArgs e)
