@@ -87,7 +87,7 @@ public static class SmoothScrollBehavior
 
     private static void OnIsEnabledChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-        var enabled = e.NewValue is bool flag && flag;
+        var enabled = e.NewValue is bool newValue && newValue;
 
         if (d is ScrollViewer scrollViewer)
         {
@@ -296,7 +296,7 @@ public static class SmoothScrollBehavior
             : state.LastHorizontalInputUtc;
 
         // Repeated wheel clicks inside the merge window build on the queued target so every click
-        // lands one idle-burst's worth of content after the previous one.
+        // lands one wheel step beyond the previous one.
         var basis = now - lastInputUtc <= MergeWindow ? previousTarget : currentOffset;
         // Content may have shrunk since the last target, so the basis is clamped back into range.
         basis = Clamp(basis, 0, scrollableSize);

@@ -147,10 +147,10 @@ namespace GymManagement.App.ViewModels
             // so buttons update when the trial cap is reached.
             AddMemberCommand = new RelayCommand(_ => OpenAddWorkspace(MemberAddMode.NewSignup), _ => CanAddMember);
             AddExistingMemberCommand = new RelayCommand(_ => OpenAddWorkspace(MemberAddMode.ExistingImport), _ => CanAddMember);
-            EditMemberCommand = new RelayCommand(m => { if (m is Member mm) EditMember(mm); });
-            DeleteMemberCommand = new RelayCommand(m => { if (m is Member mm) DeleteMember(mm); });
-            RenewCommand = new RelayCommand(m => { if (m is Member mm) RenewMember(mm); }, m => m is Member mm && CanRenewMember(mm));
-            ViewProfileCommand = new RelayCommand(m => { if (m is Member mm) OpenProfile(mm); });
+            EditMemberCommand = new RelayCommand(m => { if (m is Member member) EditMember(member); });
+            DeleteMemberCommand = new RelayCommand(m => { if (m is Member member) DeleteMember(member); });
+            RenewCommand = new RelayCommand(m => { if (m is Member member) RenewMember(member); }, m => m is Member member && CanRenewMember(member));
+            ViewProfileCommand = new RelayCommand(m => { if (m is Member member) OpenProfile(member); });
             ResetFilterCommand = new RelayCommand(_ => ApplyMemberFilter(MemberFilterType.All));
             CloseWorkspaceCommand = new RelayCommand(_ => CloseWorkspace());
 
