@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using GymManagement.App.Commands;
 using GymManagement.App.Models;
 using GymManagement.App.Licensing;
-using GymManagement.App.Services;
 
 namespace GymManagement.App.ViewModels
 {

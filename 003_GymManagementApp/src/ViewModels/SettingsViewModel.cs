@@ -3,7 +3,6 @@ using GymManagement.App.Services;
 using GymManagement.App.Models;
 using GymManagement.App.Commands;
 using GymManagement.Core.Infrastructure;
-using GymManagement.Data;
 using System;
 using System.Collections.ObjectModel;
 using System.Reflection;
@@ -13,13 +12,11 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Diagnostics;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
 using MessageBox = System.Windows.MessageBox;
 using Application = System.Windows.Application;
 using System.Threading.Tasks;
 using System.Windows.Media;
-using System.Windows.Media.Effects;
 
 namespace GymManagement.App.ViewModels
 {
@@ -44,7 +41,7 @@ namespace GymManagement.App.ViewModels
         private string _gstin = "N/A";
         private string _profileStatus = "INCOMPLETE";
         private string _planType = "N/A";
-        private string _licenseKey = "N/A";
+        private string _licenseId = "N/A";
         private string _machineId = "N/A";
         private string _licenseStatus = "UNKNOWN";
         private string _trialStartText = "N/A";
@@ -117,7 +114,7 @@ namespace GymManagement.App.ViewModels
             LockNowCommand = new RelayCommand(_ => LockNow(), _ => CanLockNow);
             ResetPinCommand = new RelayCommand(_ => ResetPin());
             ToggleLicenseDetailsCommand = new RelayCommand(_ => ToggleLicenseDetails());
-            CopyLicenseIdCommand = new RelayCommand(_ => CopyLicenseId(), _ => IsCopyableValue(LicenseKey));
+            CopyLicenseIdCommand = new RelayCommand(_ => CopyLicenseId(), _ => IsCopyableValue(LicenseId));
             CopyMachineIdCommand = new RelayCommand(_ => CopyMachineId(), _ => IsCopyableValue(MachineId));
 
             // Disk data is loaded first so the screen shows something before the cloud refresh
@@ -143,10 +140,10 @@ namespace GymManagement.App.ViewModels
         public string ProfileStatus { get => _profileStatus; set => SetProperty(ref _profileStatus, value); }
         public string PlanType { get => _planType; set => SetProperty(ref _planType, value); }
         /// <summary>
-        /// Changing the key or machine id changes whether the copy commands can run, so WPF is
+        /// Changing the licence id or machine id changes whether the copy commands can run, so WPF is
         /// asked to re-query CanExecute.
         /// </summary>
-        public string LicenseKey { get => _licenseKey; set { if (SetProperty(ref _licenseKey, value)) { CommandManager.InvalidateRequerySuggested(); } } }
+        public string LicenseId { get => _licenseId; set { if (SetProperty(ref _licenseId, value)) { CommandManager.InvalidateRequerySuggested(); } } }
         public string MachineId { get => _machineId; set { if (SetProperty(ref _machineId, value)) { CommandManager.InvalidateRequerySuggested(); } } }
         public string LicenseStatus
         {
@@ -526,8 +523,7 @@ namespace GymManagement.App.ViewModels
             }
 
             var dialog = new Views.BusinessOnboardingWindow(_currentLicense, isEditMode: true);
-            var result = dialog.ShowDialog();
-            if (result == true && dialog.CompletedLicense != null)
+            if (dialog.ShowDialog() == true && dialog.CompletedLicense != null)
             {
                 _currentLicense = dialog.CompletedLicense;
                 LicenseStorage.Save(_currentLicense);
@@ -555,7 +551,7 @@ namespace GymManagement.App.ViewModels
             Gstin = string.IsNullOrWhiteSpace(info.Gstin) ? "N/A" : info.Gstin;
             ProfileStatus = info.IsProfileComplete ? "COMPLETE" : "INCOMPLETE";
             PlanType = FormatPlanDisplay(info.PlanType);
-            LicenseKey = string.IsNullOrWhiteSpace(info.LicenseId) ? "N/A" : info.LicenseId;
+            LicenseId = string.IsNullOrWhiteSpace(info.LicenseId) ? "N/A" : info.LicenseId;
             MachineId = string.IsNullOrWhiteSpace(info.MachineId) ? "N/A" : info.MachineId;
             LicenseStatus = string.IsNullOrWhiteSpace(info.Status) ? "UNKNOWN" : info.Status;
 
@@ -820,7 +816,7 @@ namespace GymManagement.App.ViewModels
 
         private void CopyLicenseId()
         {
-            CopyTextToClipboard(LicenseKey, "License ID");
+            CopyTextToClipboard(LicenseId, "License ID");
         }
 
         private void CopyMachineId()
